@@ -329,11 +329,4 @@ namespace Rentetor.MetalSlug.TeamSelection {
             return false;
         }
     }
-
-    [Serializable]
-    public class PropAnimHandle {
-        public string Id => _handle.Id;
-        public bool IsValid => _handle.IsValid;
-        [SerializeField] private AnimsHandle _handle;
-    }
 }

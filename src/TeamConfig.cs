@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Characters;
 using Values;
-using Values.Modifiers;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TeamSelection {
