@@ -244,9 +244,22 @@ namespace Example
             Fields(("id", id), ("randomDelayInTicksRange", delay), ("singleSpriteMode", singleSprite), ("anims", anims.Select(a => Fields(("_id", a)))),
                 ("defaultSprite", new Sprite(id + "/default")), ("defaultAnim", Fields(("_id", defaultAnim))));
 
-        void OnRecruitAnim(GameObject recruit, string table, string id) => Events.Add($"anim {recruit.name}: {table}/{id}");
+        // Routines of a screen destroyed before this one may still report: its objects read as null.
+        void OnRecruitAnim(GameObject recruit, string table, string id)
+        {
+            if (recruit)
+            {
+                Events.Add($"anim {recruit.name}: {table}/{id}");
+            }
+        }
 
-        void OnPropAnim(GameObject prop, string table, string id) => Events.Add($"prop {prop.name}: {table}/{id ?? "-"}");
+        void OnPropAnim(GameObject prop, string table, string id)
+        {
+            if (prop)
+            {
+                Events.Add($"prop {prop.name}: {table}/{id ?? "-"}");
+            }
+        }
 
         /// <summary>Hands one line of input to the scripts; false for a line it does not know.</summary>
         public bool Run(string line)
