@@ -327,7 +327,12 @@ namespace Example
         public List<Rentetor.MetalSlug.Characters.UI.CharacterSelectorItem> Picks() =>
             Get<List<Rentetor.MetalSlug.Characters.UI.CharacterSelectorItem>>(Picker, "_items");
 
-        static string Text(Component owner, string path) => Path(owner, path).GetComponent<RentetorText>().Text;
+        /// <summary>The text shown at that path, or "-" for none.</summary>
+        static string Text(Component owner, string path = null)
+        {
+            string text = (path == null ? owner.gameObject : Path(owner, path)).GetComponent<RentetorText>().Text;
+            return string.IsNullOrEmpty(text) ? "-" : text;
+        }
 
         static string YesNo(bool value) => value ? "yes" : "no";
 
@@ -337,7 +342,7 @@ namespace Example
         public string DescribeSlot(CharacterConfigSelectorItem slot)
         {
             var views = Get<List<AbilityUI>>(Path(slot, "Sheet/Abilities").GetComponent<CharacterStartAbilitiesListView>(), "_views");
-            return $"{Text(slot, "Sheet/Name")} | kit {Text(slot, "Kit")} | abilities {string.Join("; ", views.Select(v => v.GetComponent<RentetorText>().Text))}"
+            return $"{Text(slot, "Sheet/Name")} | kit {Text(slot, "Kit")} | abilities {(views.Count == 0 ? "-" : string.Join("; ", views.Select(v => Text(v))))}"
                 + $" | empty {YesNo(Path(slot, "Empty/EmptyFlag").activeSelf)}";
         }
 
@@ -365,7 +370,7 @@ namespace Example
             lines.AddRange(Names.Select(n => $"recruit {n}: {DescribeRecruit(Recruits[n])}"));
             lines.AddRange(CarPlayers.Select(p => $"car {p.Key}: sprite {Anim(p.Value.Renderer)}, shown {YesNo(p.Value.gameObject.activeSelf)}"));
             lines.Add($"go: {(Go.CanActivate ? "can be pressed" : "cannot be pressed")}");
-            lines.Add($"details: {Text(Details, "Name") ?? "-"} (popup {(Popup.Object ? Popup.Object.DisplayName : "-")}), barracks: {(Barracks.Object ? Barracks.Object.DisplayName : "-")}");
+            lines.Add($"details: {Text(Details, "Name")} (popup {(Popup.Object ? Popup.Object.DisplayName : "-")}), barracks: {(Barracks.Object ? Barracks.Object.DisplayName : "-")}");
             return lines;
         }
 

@@ -78,7 +78,7 @@ namespace Tests
         {
             Run("kit Bo 1", "click Ada", "click Bo");
             Assert.Equal("Ada | kit Assault: Shot, Burst, Grenade | abilities Shot (Attack, Linear); Burst (Attack, Linear); Grenade (Throw, Single) | empty no", Slot(1));
-            Assert.Equal("Bo | kit Support: Shield, -, Medkit | abilities Shield (Support, Branching); ; Medkit (Support, Branching) | empty no", Slot(2));
+            Assert.Equal("Bo | kit Support: Shield, -, Medkit | abilities Shield (Support, Branching); -; Medkit (Support, Branching) | empty no", Slot(2));
             Assert.EndsWith("empty yes", Slot(3));
             Run("kit Ada 1");
             Assert.StartsWith("Ada | kit Support: Shield, -, Medkit |", Slot(1));
