@@ -265,11 +265,12 @@ namespace Example
         public bool Run(string line)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            HQCharacter recruit = words.Length > 1 ? Recruits.GetValueOrDefault(words[1]) : null;
-            int number = words.Length > 1 && int.TryParse(words[^1], out int n) ? n : -1;
-            var slot = TeamSelector.Safe() ? Slots().SafeGet(number - 1) : null;
-            bool open = words.Length == 3 && words[2] == "open";
-            bool known = words.Length == 3 && (open || words[2] == "close");
+            string name = words.ElementAtOrDefault(1);
+            HQCharacter recruit = name == null ? null : Recruits.GetValueOrDefault(name);
+            var slot = int.TryParse(name, out int index) ? Slots().SafeGet(index - 1) : null;
+            int number = int.TryParse(words.LastOrDefault(), out int n) ? n : -1;
+            bool open = words.ElementAtOrDefault(2) == "open";
+            bool toggles = words.Length == 3 && (open || words[2] == "close");
             switch (words.FirstOrDefault())
             {
                 case "click" when recruit:
@@ -284,25 +285,25 @@ namespace Example
                 case "leave" when recruit:
                     recruit.OnPointerExit(new PointerEventData());
                     break;
-                case "slot" when slot:
+                case "slot" when slot && words.Length == 2:
                     Click(slot, PointerEventData.InputButton.Left);
                     break;
-                case "pick" when Picks().Find(p => p.Item.DisplayName == words[1]) is { } pick:
+                case "pick" when words.Length == 2 && Picks().Find(p => p.Item.DisplayName == name) is { } pick:
                     Click(pick, PointerEventData.InputButton.Left);
                     break;
                 case "kit" when recruit && words.Length == 3 && number >= 0:
                     Kits.Register(recruit.CharacterSheet, number, true);
                     break;
-                case "popup" when recruit && known:
+                case "popup" when recruit && toggles:
                     recruit.GetComponent<PopupTrigger>().SetOpen(open);
                     break;
-                case "slotpopup" when words.Length == 3 && known && Slots().SafeGet(int.TryParse(words[1], out n) ? n - 1 : -1) is { } popupSlot:
-                    popupSlot.GetComponent<PopupTrigger>().SetOpen(open);
+                case "slotpopup" when slot && toggles:
+                    slot.GetComponent<PopupTrigger>().SetOpen(open);
                     break;
                 case "go" when words.Length == 1:
                     Click(Go, PointerEventData.InputButton.Left);
                     break;
-                case "wait" when number >= 0:
+                case "wait" when words.Length == 2 && number >= 0:
                     for (int i = 0; i < number; i++)
                     {
                         Host.RunFrame(Tick.Period);
