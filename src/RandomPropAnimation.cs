@@ -154,9 +154,9 @@ namespace Rentetor.MetalSlug.TeamSelection
             _currentPropAnim = randomAnim;
             Current = Table.GetAnim(randomAnim.Id).OrientedAnims.SafeGet(0);
             _currentFrameId = 0;
-            // At least one pass; the count tracks extra loops after the first. Example: a max of 3
-            // gives one to four passes.
-            _consecutiveLoops = UnityEngine.Random.Range(1, _config.maxConsecutiveLoops + 1);
+            // The count is of passes after the first, from 0 to the max: a max of 3 gives one to
+            // four passes.
+            _consecutiveLoops = UnityEngine.Random.Range(0, _config.maxConsecutiveLoops + 1);
         }
 
         void OnTick()

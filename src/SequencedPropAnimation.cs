@@ -190,6 +190,7 @@ namespace Rentetor.MetalSlug.TeamSelection {
             }
 
             if (DelayOver()) {
+                _currentFrameId = 0;
                 UpdateCycle();
             }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Example;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.TeamSelection;
+using Rentetor.Tools;
 using UnityEngine;
 using Xunit;
 using static Example.Loader;
@@ -195,10 +196,12 @@ namespace Tests
             Run();
             var plant = new List<string>();
             var monitor = new List<string>();
+            var shown = new List<(string Monitor, string Plant)>();
             int signals = 0;
             for (int tick = 0; tick < 80; tick++)
             {
                 var events = Run("wait 1");
+                shown.Add((Sprite(_screen.Monitor), Sprite(_screen.Plant)));
                 plant.AddRange(events.Where(e => e.StartsWith("prop Plant")).Select(e => e + " " + Sprite(_screen.Plant)));
                 monitor.AddRange(events.Where(e => e.StartsWith("prop Monitor")));
                 if (Sprite(_screen.Monitor) == "propsHQ/monitor_code/2")
@@ -212,6 +215,13 @@ namespace Tests
             Assert.Matches("^prop Plant: propsHQ/plant_(sway|shake) ", plant[0]);
             Assert.Equal("prop Plant: propsHQ/- plant/default", plant[1]);
             Assert.Equal(new[] { "code", "idle", "boot", "code", "idle", "boot" }, monitor.Take(6).Select(e => e.Split('_')[1]));
+            // Each new animation starts on its first frame, after a rest too.
+            string Clip(string sprite) => sprite.Substring(0, sprite.LastIndexOf('/'));
+            Assert.All(shown.Skip(1).Where((s, i) => Clip(s.Monitor) != Clip(shown[i].Monitor)), s => Assert.EndsWith("/0", s.Monitor));
+            // With a max of one extra loop, a random animation plays once or twice.
+            var passes = string.Join(" ", shown.Select(s => s.Plant)).Split("plant/default").SkipLast(1)
+                .Where(s => s.Trim() != "").Select(s => s.Split("/0").Length - 1);
+            Assert.Equal(new[] { 1, 2 }, passes.Distinct().OrderBy(p => p));
         }
 
         [Fact]
@@ -225,6 +235,9 @@ namespace Tests
             Assert.Null(Asset<SequenceConfig>("Empty").GetRandom());
 
             Run("click Ada", "click Bo", "click Cy");
+            // The team outlives the screen: its destroyed slot views no longer hear it.
+            UnityEngine.Object.Destroy(_screen.Root);
+            Host.RunFrame(Tick.Period);
             _screen.Team.ClearSheets();
             Assert.Equal(new[] { "-", "-", "-" }, TeamNames);
 

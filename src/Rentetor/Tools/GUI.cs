@@ -32,6 +32,8 @@ namespace Rentetor.Tools.GUI
 
         void OnDisable() => AdditionnalRegister(false);
 
+        void OnDestroy() => (_instance as IUpdateable<Action>)?.RegisterUpdateCallback(OnUpdate, false);
+
         public void SetInstance(T instance)
         {
             (_instance as IUpdateable<Action>)?.RegisterUpdateCallback(OnUpdate, false);
