@@ -54,7 +54,8 @@ namespace Example
         public readonly GoButtonActivator Go;
         public readonly CharacterSheetUI Details;
         public readonly Dictionary<string, CharacterAnimPlayer> CarPlayers = new Dictionary<string, CharacterAnimPlayer>();
-        public readonly SequencedPropAnimation Monitor, Lamp;
+        public readonly SequencedPropAnimation Monitor;
+        public readonly SequencedPropAnimation Lamp;
         public readonly RandomPropAnimation Plant;
         public readonly GameObject Posters;
         int _heard;

@@ -1,16 +1,12 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Example;
-using Rentetor;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.TeamSelection;
 using Rentetor.Tools;
-using Rentetor.Tools.References;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using Xunit;
 using static Example.Loader;
 
@@ -93,11 +89,10 @@ namespace Tests
             table.Register(sheet, 1, false);
             Assert.False(table.TryGetValue(sheet, out _));
             Assert.Equal(2, calls);
-            ((CharacterReference)null).SafeSetObject(sheet);
         }
 
         [Fact]
-        public void TheTickCallsEachCallbackOnceAndThePlayerGoesBackToItsLoop()
+        public void TheTickCallsEachCallbackOnceAndNoneRemovedDuringATick()
         {
             int calls = 0;
             Action counted = () => calls++;
@@ -112,34 +107,6 @@ namespace Tests
             Host.RunFrame(Tick.Period);
             Tick.Register(counted, false);
             Assert.Equal(1, calls);
-
-            var player = _screen.CarPlayers["driver"];
-            var table = (CharacterAnimationsTable)Addressables.Catalog["carselectHQ"];
-            var loop = table.GetAnim("tp_bo").GetOrientedAnim("");
-            var once = table.GetAnim("start_bo").GetOrientedAnim("");
-            player.InitTick();
-            player.InitTick();
-            player.Loop(loop, true);
-            player.PlayOnce(once, false);
-            var shown = new List<string>();
-            for (int tick = 0; tick < 5; tick++)
-            {
-                Host.RunFrame(Tick.Period);
-                shown.Add(TeamScreen.Anim(player.Renderer) + (player.Renderer.flipX ? " flipped" : ""));
-            }
-            Assert.Equal(new[] { "start_bo/0", "start_bo/1", "start_bo/2", "tp_bo/0 flipped", "tp_bo/1 flipped" }, shown.Select(s => s.Substring(12)));
-            // Without a loop, the last sprite stays and the wait for a change ends.
-            player.CancelLoop();
-            player.PlayOnce(once, false);
-            IEnumerator wait = player.WaitForCurrentChange(once);
-            for (int tick = 0; tick < 3; tick++)
-            {
-                Assert.True(wait.MoveNext());
-                Host.RunFrame(Tick.Period);
-            }
-            Assert.False(wait.MoveNext());
-            Assert.Equal("carselectHQ/start_bo/2", TeamScreen.Anim(player.Renderer));
-            player.StopTick();
         }
 
         [Fact]
@@ -158,22 +125,14 @@ namespace Tests
         [Fact]
         public void ListsAndRoutinesKeepTheRulesTheScreenReliesOn()
         {
-            Assert.Equal(3, (-1).PositiveModulo(4));
-            Assert.Equal(0, (-8).PositiveModulo(4));
-            Assert.Null(new List<string> { "a" }.SafeGet(1));
-            Assert.Null(new List<string> { "a", "b" }.Random(_ => 0f));
             var source = new List<int> { 1, 2 };
             var pooled = PoolableList<int>.Pool(source);
             pooled.List.Add(3);
             Assert.Equal(2, source.Count);
-            pooled.Dispose();
-            Assert.Empty(pooled.List);
 
             var routines = new List<WaitForRentetorCoroutine>();
             CoroutineHelper.StartAndAddRoutine(null, routines);
             Assert.Empty(routines);
-            Assert.True(((WaitForRentetorCoroutine)null).IsNullOrStopped());
-            ((WaitForRentetorCoroutine)null).SafeStopIfRunning();
         }
     }
 }

@@ -100,11 +100,23 @@ namespace Rentetor.MetalSlug.Characters
     {
         [SerializeField] SpriteRenderer _renderer;
 
-        OrientedMsAnimation _loop, _current;
+        OrientedMsAnimation _loop;
 
-        bool _loopFlip, _flip, _looping, _ticking;
+        OrientedMsAnimation _current;
+
+        bool _loopFlip;
+
+        bool _flip;
+
+        bool _looping;
+
+        bool _ticking;
 
         int _frame;
+
+        Action _onTick;
+
+        Action OnTickAction => _onTick ??= OnTick;
 
         public SpriteRenderer Renderer => _renderer;
 
@@ -113,7 +125,7 @@ namespace Rentetor.MetalSlug.Characters
             if (!_ticking)
             {
                 _ticking = true;
-                Tick.Register(OnTick, true);
+                Tick.Register(OnTickAction, true);
             }
         }
 
@@ -122,7 +134,7 @@ namespace Rentetor.MetalSlug.Characters
             if (_ticking)
             {
                 _ticking = false;
-                Tick.Register(OnTick, false);
+                Tick.Register(OnTickAction, false);
             }
         }
 

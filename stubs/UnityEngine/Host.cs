@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: the player loop that the host drives, and the messages it sends.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
@@ -8,8 +7,6 @@ namespace UnityEngine
 {
     public static class Host
     {
-        static readonly Dictionary<(Type, string), MethodInfo> Messages = new Dictionary<(Type, string), MethodInfo>();
-
         public static int frameCount { get; private set; }
 
         /// <summary>Makes a serializable object as the engine's loader does: its serialized lists and nested objects are never null.</summary>
@@ -75,14 +72,10 @@ namespace UnityEngine
         /// <summary>Calls a message by name, private or not, declared on the type or a base type.</summary>
         internal static void Send(object target, string message)
         {
-            var type = target.GetType();
-            if (!Messages.TryGetValue((type, message), out var method))
+            MethodInfo method = null;
+            for (var t = target.GetType(); t != null && method == null; t = t.BaseType)
             {
-                for (var t = type; t != null && method == null; t = t.BaseType)
-                {
-                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                }
-                Messages[(type, message)] = method;
+                method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
             }
             method?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
         }

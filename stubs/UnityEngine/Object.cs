@@ -28,8 +28,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name;
-
         /// <summary>Clones the original's game object with its children and components.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
@@ -75,10 +73,6 @@ namespace UnityEngine
                     }
                     MonoBehaviour.all.Remove(behaviour);
                     behaviour.gameObject.components.Remove(behaviour);
-                    break;
-                case ScriptableObject:
-                    Host.Send(obj, "OnDisable");
-                    Host.Send(obj, "OnDestroy");
                     break;
             }
             obj.destroyed = true;
@@ -166,7 +160,9 @@ namespace UnityEngine
     {
         internal static readonly List<MonoBehaviour> all = new List<MonoBehaviour>();
         internal readonly List<Coroutine> routines = new List<Coroutine>();
-        internal bool awoken, enabled, started;
+        internal bool awoken;
+        internal bool enabled;
+        internal bool started;
 
         /// <summary>Runs the routine at once up to its first yield.</summary>
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -216,14 +212,7 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        /// <summary>Creates the asset and runs its Awake and OnEnable.</summary>
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            var asset = (T)Serializer.New(typeof(T));
-            Host.Send(asset, "Awake");
-            Host.Send(asset, "OnEnable");
-            return asset;
-        }
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Serializer.New(typeof(T));
     }
 
     /// <summary>A running routine: a stack of nested enumerators, stepped once a frame.</summary>

@@ -35,16 +35,16 @@ namespace UnityEngine
         /// Runs the parameterless constructor, or makes the object without one, as the engine does;
         /// then its serialized lists and plain serializable objects are never null, nested ones too.
         /// </summary>
-        internal static object New(Type type, int depth = 0)
+        internal static object New(Type type)
         {
             var target = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) is { } constructor
                 ? constructor.Invoke(null)
                 : RuntimeHelpers.GetUninitializedObject(type);
-            foreach (var field in depth < 8 ? Fields(type) : Enumerable.Empty<FieldInfo>())
+            foreach (var field in Fields(type))
             {
                 if (field.GetValue(target) == null && (IsList(field.FieldType) || IsPlain(field.FieldType)))
                 {
-                    field.SetValue(target, New(field.FieldType, depth + 1));
+                    field.SetValue(target, New(field.FieldType));
                 }
             }
             return target;

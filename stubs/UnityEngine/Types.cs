@@ -7,7 +7,13 @@ namespace UnityEngine
 {
     public struct Color
     {
-        public float r, g, b, a;
+        public float r;
+
+        public float g;
+
+        public float b;
+
+        public float a;
 
         public Color(float r, float g, float b, float a = 1f)
         {
@@ -27,7 +33,9 @@ namespace UnityEngine
 
     public struct Vector2Int
     {
-        public int x, y;
+        public int x;
+
+        public int y;
 
         public Vector2Int(int x, int y)
         {

@@ -117,7 +117,7 @@ namespace Rentetor.Tools.FSM
     }
 
     /// <summary>A button that asks for its transition when pressed, only while it can be activated.</summary>
-    public class LButtonStateActivator : StateActivator, IPointerClickHandler, ISubmitHandler
+    public class LButtonStateActivator : StateActivator, IPointerClickHandler
     {
         bool _canActivate;
 
@@ -139,9 +139,7 @@ namespace Rentetor.Tools.FSM
 
         protected virtual void SetCanActivate(bool toggle) => _canActivate = toggle;
 
-        public void OnPointerClick(PointerEventData eventData) => OnSubmit(eventData);
-
-        public void OnSubmit(BaseEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
             if (_canActivate && RequestNextState())
             {

@@ -128,7 +128,7 @@ namespace Rentetor.Tools.GUI
         }
     }
 
-    public abstract class SelectorItem<T> : MonoBehaviour, IPointerClickHandler, ISubmitHandler
+    public abstract class SelectorItem<T> : MonoBehaviour, IPointerClickHandler
     {
         protected T _item;
 
@@ -147,9 +147,7 @@ namespace Rentetor.Tools.GUI
 
         protected virtual bool CheckCanBeSelected() => _item != null;
 
-        public void OnPointerClick(PointerEventData eventData) => OnSubmit(eventData);
-
-        public void OnSubmit(BaseEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
             if (CheckCanBeSelected())
             {
