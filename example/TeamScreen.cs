@@ -60,7 +60,9 @@ namespace Example
         public readonly GameObject Posters;
         int _heard;
 
-        /// <summary>Builds the screen inactive, sets its fields, wakes it and runs its first frame.</summary>
+        /// <summary>
+        /// Builds the screen inactive, sets its fields, wakes it and runs its first frame.
+        /// </summary>
         public TeamScreen(int seed)
         {
             UnityEngine.Random.InitState(seed);
@@ -114,7 +116,7 @@ namespace Example
             var init = Add<InitTeamTransition>(Child("InitTeam", Root.transform), ("_playerTeam", Team), ("_playerTeamCount", new IntValueRef(3)));
             Set(Flow, ("_start._next", TeamState), ("_start._view", init));
 
-            // The team slots: a pooled item per slot, each with its name, kit, abilities and empty flag.
+            // The team slots: a pooled item each, with its name, kit, abilities and empty flag.
             var slot = Child("Slot", Root.transform, false);
             var slotTrigger = slot.AddComponent<PopupTrigger>();
             var sheetView = Child("Sheet", slot.transform);
@@ -245,7 +247,8 @@ namespace Example
             Fields(("id", id), ("randomDelayInTicksRange", delay), ("singleSpriteMode", singleSprite), ("anims", anims.Select(a => Fields(("_id", a)))),
                 ("defaultSprite", new Sprite(id + "/default")), ("defaultAnim", Fields(("_id", defaultAnim))));
 
-        // Routines of a screen destroyed before this one may still report: its objects read as null.
+        // Routines of a screen destroyed before this one may still report: its objects read
+        // as null.
         void OnRecruitAnim(GameObject recruit, string table, string id)
         {
             if (recruit)
@@ -262,7 +265,9 @@ namespace Example
             }
         }
 
-        /// <summary>Hands one line of input to the scripts; false for a line it does not know.</summary>
+        /// <summary>
+        /// Hands one line of input to the scripts; false for a line it does not know.
+        /// </summary>
         public bool Run(string line)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -329,7 +334,9 @@ namespace Example
         public List<Rentetor.MetalSlug.Characters.UI.CharacterSelectorItem> Picks() =>
             Get<List<Rentetor.MetalSlug.Characters.UI.CharacterSelectorItem>>(Picker, "_items");
 
-        /// <summary>The text shown at that path, or "-" for none.</summary>
+        /// <summary>
+        /// The text shown at that path, or "-" for none.
+        /// </summary>
         static string Text(Component owner, string path = null)
         {
             string text = (path == null ? owner.gameObject : Path(owner, path)).GetComponent<RentetorText>().Text;
@@ -340,7 +347,9 @@ namespace Example
 
         public static string Anim(SpriteRenderer renderer) => renderer.sprite ? renderer.sprite.name : "-";
 
-        /// <summary>The slot's name, kit, abilities and empty flag, as its views show them.</summary>
+        /// <summary>
+        /// The slot's name, kit, abilities and empty flag, as its views show them.
+        /// </summary>
         public string DescribeSlot(CharacterConfigSelectorItem slot)
         {
             var views = Get<List<AbilityUI>>(Path(slot, "Sheet/Abilities").GetComponent<CharacterStartAbilitiesListView>(), "_views");
@@ -348,7 +357,9 @@ namespace Example
                 + $" | empty {YesNo(Path(slot, "Empty/EmptyFlag").activeSelf)}";
         }
 
-        /// <summary>The recruit's colour, flags, current sprite and whether it is shown.</summary>
+        /// <summary>
+        /// The recruit's colour, flags, current sprite and whether it is shown.
+        /// </summary>
         public string DescribeRecruit(HQCharacter recruit)
         {
             var renderer = recruit.GetComponent<SpriteRenderer>();
@@ -357,7 +368,9 @@ namespace Example
                 + $"sprite {Anim(renderer)}, screen {Anim(Path(recruit, "screen").GetComponent<SpriteRenderer>())}, shown {YesNo(recruit.gameObject.activeSelf)}";
         }
 
-        /// <summary>What happened since the last call, then what the screen shows.</summary>
+        /// <summary>
+        /// What happened since the last call, then what the screen shows.
+        /// </summary>
         public IEnumerable<string> Report()
         {
             foreach (AudioClip clip in Audio.played.Skip(_heard))

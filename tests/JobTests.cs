@@ -13,14 +13,18 @@ using static Example.Loader;
 
 namespace Tests
 {
-    /// <summary>One test a job of the screen, built and driven as the start does it.</summary>
+    /// <summary>
+    /// One test a job of the screen, built and driven as the start does it.
+    /// </summary>
     public sealed class JobTests : IDisposable
     {
         readonly TeamScreen _screen = new TeamScreen(seed: 7);
 
         public void Dispose() => _screen.Dispose();
 
-        /// <summary>Runs the commands; what happened and what the screen shows.</summary>
+        /// <summary>
+        /// Runs the commands; what happened and what the screen shows.
+        /// </summary>
         List<string> Run(params string[] commands)
         {
             foreach (string command in commands)
@@ -119,7 +123,8 @@ namespace Tests
             {
                 Assert.Equal(Frames("carselectHQ/tp_" + prefix, 4).Concat(Frames("carselectHQ/start_" + prefix, 3)).Prepend("-"), shown[player]);
             }
-            // A part marked so is cleared as its start clip ends: its last frame is not left on screen.
+            // A part marked so is cleared as its start clip ends: its last frame is not left
+            // on screen.
             Assert.Equal(Frames("carselectHQ/tp_carBack", 3).Concat(Frames("carselectHQ/start_carBack", 4)).Prepend("-").Append("-"), shown["carBack"]);
             Assert.Equal(Frames("carselectHQ/tp_carFront", 3).Concat(Frames("carselectHQ/start_carFront", 4)).Prepend("-"), shown["carFront"]);
         }

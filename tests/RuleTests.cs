@@ -12,7 +12,9 @@ using static Example.Loader;
 
 namespace Tests
 {
-    /// <summary>The rules and error paths that the screen's jobs rest on.</summary>
+    /// <summary>
+    /// The rules and error paths that the screen's jobs rest on.
+    /// </summary>
     public sealed class RuleTests : IDisposable
     {
         readonly TeamScreen _screen = new TeamScreen(seed: 3);

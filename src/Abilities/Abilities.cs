@@ -6,7 +6,9 @@ namespace Rentetor.MetalSlug.Abilities
 {
     public class Ability : ScriptableObject { }
 
-    /// <summary>How an ability stands in its dependency chain; Single when it is in none.</summary>
+    /// <summary>
+    /// How an ability stands in its dependency chain; Single when it is in none.
+    /// </summary>
     public enum EChainType
     {
         Single,
@@ -14,7 +16,9 @@ namespace Rentetor.MetalSlug.Abilities
         Branching,
     }
 
-    /// <summary>Abilities that depend on one another.</summary>
+    /// <summary>
+    /// Abilities that depend on one another.
+    /// </summary>
     [Serializable]
     public class DependencyChain
     {
@@ -29,7 +33,9 @@ namespace Rentetor.MetalSlug.Abilities
     {
         [SerializeField] List<DependencyChain> _chains;
 
-        /// <summary>True, with the chain, when the ability belongs to one.</summary>
+        /// <summary>
+        /// True, with the chain, when the ability belongs to one.
+        /// </summary>
         public bool TryGetDependencyChain(Ability ability, ref DependencyChain chain)
         {
             var found = _chains.Find(c => c.Abilities.Contains(ability));
@@ -56,7 +62,9 @@ namespace Rentetor.MetalSlug.Abilities.Descriptions
 
         [SerializeField] List<Entry> _entries;
 
-        /// <summary>The ability's type, as the views show it; null when it has none.</summary>
+        /// <summary>
+        /// The ability's type, as the views show it; null when it has none.
+        /// </summary>
         public string GetTypeDescription(Ability ability) => _entries.Find(e => e.ability == ability)?.type;
     }
 }

@@ -9,7 +9,9 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace Rentetor.MetalSlug.Characters
 {
-    /// <summary>Named animations, stored in the catalog under the table's id.</summary>
+    /// <summary>
+    /// Named animations, stored in the catalog under the table's id.
+    /// </summary>
     public class CharacterAnimationsTable : ScriptableObject
     {
         [SerializeField] List<MsAnimation> _anims;
@@ -17,15 +19,21 @@ namespace Rentetor.MetalSlug.Characters
         public static AsyncOperationHandle<CharacterAnimationsTable> LoadAsync(string id) =>
             Addressables.LoadAssetAsync<CharacterAnimationsTable>(id);
 
-        /// <summary>Null for an unknown name.</summary>
+        /// <summary>
+        /// Null for an unknown name.
+        /// </summary>
         public MsAnimation GetAnim(string id) => _anims.Find(a => a.Id == id);
 
-        /// <summary>The ids under which tables are stored, for an editor picker.</summary>
+        /// <summary>
+        /// The ids under which tables are stored, for an editor picker.
+        /// </summary>
         public static IEnumerable<(string Text, string Value)> GetValueDropdownPrefixTable() =>
             Addressables.Catalog.Where(p => p.Value is CharacterAnimationsTable).Select(p => (p.Key, p.Key));
     }
 
-    /// <summary>An animation with its variants per orientation; "" is the unoriented one.</summary>
+    /// <summary>
+    /// An animation with its variants per orientation; "" is the unoriented one.
+    /// </summary>
     [Serializable]
     public class MsAnimation
     {
@@ -38,7 +46,9 @@ namespace Rentetor.MetalSlug.Characters
         public OrientedMsAnimation GetOrientedAnim(string orientation) => _orientedAnims.Find(a => a.Orientation == orientation);
     }
 
-    /// <summary>Sprites shown one per tick.</summary>
+    /// <summary>
+    /// Sprites shown one per tick.
+    /// </summary>
     [Serializable]
     public class OrientedMsAnimation
     {
@@ -50,7 +60,9 @@ namespace Rentetor.MetalSlug.Characters
         public int TickDuration => _sprites.Count;
     }
 
-    /// <summary>An animation by name, from the table that GetTableId names.</summary>
+    /// <summary>
+    /// An animation by name, from the table that GetTableId names.
+    /// </summary>
     [Serializable]
     public class OrientedAnimHandle
     {
@@ -81,7 +93,9 @@ namespace Rentetor.MetalSlug.Characters
             }
         }
 
-        /// <summary>Reloads a held table under the current id.</summary>
+        /// <summary>
+        /// Reloads a held table under the current id.
+        /// </summary>
         public void RefreshTable()
         {
             if (_table)
@@ -90,12 +104,16 @@ namespace Rentetor.MetalSlug.Characters
             }
         }
 
-        /// <summary>The unoriented animation; the table is loaded at first use when nothing loaded it.</summary>
+        /// <summary>
+        /// The unoriented animation; the table is loaded at first use when nothing loaded it.
+        /// </summary>
         public OrientedMsAnimation GetOrientedAnim() =>
             (_table ? _table : LoadTable().Result)?.GetAnim(_id)?.GetOrientedAnim(string.Empty);
     }
 
-    /// <summary>Shows the current animation's next sprite on each tick, then goes back to its loop.</summary>
+    /// <summary>
+    /// Shows the current animation's next sprite on each tick, then goes back to its loop.
+    /// </summary>
     public class CharacterAnimPlayer : MonoBehaviour
     {
         [SerializeField] SpriteRenderer _renderer;

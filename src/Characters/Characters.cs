@@ -10,7 +10,9 @@ namespace Rentetor.MetalSlug.Characters
     {
         [SerializeField] string _displayName;
         [SerializeField] Sprite _sprite;
-        /// <summary>The id of the character's animation tables.</summary>
+        /// <summary>
+        /// The id of the character's animation tables.
+        /// </summary>
         [SerializeField] string _prefix;
 
         public string DisplayName => _displayName;
@@ -18,12 +20,16 @@ namespace Rentetor.MetalSlug.Characters
         public string Prefix => _prefix;
     }
 
-    /// <summary>The characters the player has.</summary>
+    /// <summary>
+    /// The characters the player has.
+    /// </summary>
     public class CharacterList : ListValue<CharacterSheet> { }
 
     public class CharacterReference : Reference<CharacterSheet> { }
 
-    /// <summary>The sound each character plays.</summary>
+    /// <summary>
+    /// The sound each character plays.
+    /// </summary>
     public class CharacterAudioEventTable : ScriptableObject
     {
         [Serializable]

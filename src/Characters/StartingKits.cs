@@ -5,7 +5,9 @@ using UnityEngine;
 
 namespace Rentetor.MetalSlug.Characters
 {
-    /// <summary>A named list of abilities; an entry may be empty.</summary>
+    /// <summary>
+    /// A named list of abilities; an entry may be empty.
+    /// </summary>
     [Serializable]
     public class CharacterStartingKit
     {
@@ -16,7 +18,9 @@ namespace Rentetor.MetalSlug.Characters
         public List<Ability> Abilities => _abilities;
     }
 
-    /// <summary>The kits a character can start with.</summary>
+    /// <summary>
+    /// The kits a character can start with.
+    /// </summary>
     [Serializable]
     public class CharacterStartingConfiguration
     {
@@ -37,11 +41,15 @@ namespace Rentetor.MetalSlug.Characters
             return configuration != null;
         }
 
-        /// <summary>The kit at that index, or null.</summary>
+        /// <summary>
+        /// The kit at that index, or null.
+        /// </summary>
         public CharacterStartingKit GetConfig(CharacterSheet sheet, int kitIndex) =>
             TryGetStartingConfiguration(sheet, out var configuration) ? configuration.Kits.SafeGet(kitIndex) : null;
 
-        /// <summary>Adds the kit's abilities in order, empty entries included.</summary>
+        /// <summary>
+        /// Adds the kit's abilities in order, empty entries included.
+        /// </summary>
         public void FillAbilities(CharacterSheet sheet, List<Ability> abilities, int kitIndex)
         {
             var kit = GetConfig(sheet, kitIndex);

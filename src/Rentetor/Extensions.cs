@@ -6,7 +6,9 @@ namespace Rentetor
 {
     public static class GameObjectExtension
     {
-        /// <summary>Null for a missing or destroyed object, so that ?. can follow.</summary>
+        /// <summary>
+        /// Null for a missing or destroyed object, so that ?. can follow.
+        /// </summary>
         public static T Safe<T>(this T obj) where T : UnityEngine.Object => obj ? obj : null;
 
         public static void SafeSetGameobjectActive(this Component component, bool active)
@@ -28,11 +30,15 @@ namespace Rentetor
 
         public static bool IsNullOrEmpty<T>(this ICollection<T> collection) => collection == null || collection.Count == 0;
 
-        /// <summary>The default value when the index is out of range.</summary>
+        /// <summary>
+        /// The default value when the index is out of range.
+        /// </summary>
         public static T SafeGet<T>(this IList<T> list, int index) =>
             list != null && index >= 0 && index < list.Count ? list[index] : default;
 
-        /// <summary>A uniform pick; the default value for an empty list.</summary>
+        /// <summary>
+        /// A uniform pick; the default value for an empty list.
+        /// </summary>
         public static T Random<T>(this IList<T> list) => list.SafeGet(UnityEngine.Random.Range(0, list?.Count ?? 0));
 
         /// <summary>
@@ -73,7 +79,9 @@ namespace Rentetor
 
     static class Listeners
     {
-        /// <summary>Adds or removes the callback; adding it twice keeps one registration.</summary>
+        /// <summary>
+        /// Adds or removes the callback; adding it twice keeps one registration.
+        /// </summary>
         public static void Toggle<T>(ref T listeners, T callback, bool toggle) where T : Delegate
         {
             listeners = (T)Delegate.Remove(listeners, callback);

@@ -4,14 +4,18 @@ using UnityEngine;
 
 namespace Values
 {
-    /// <summary>An asset holding a list; its listeners hear when it is set or said to have changed.</summary>
+    /// <summary>
+    /// An asset holding a list; its listeners hear when it is set or said to have changed.
+    /// </summary>
     public abstract class ListValue<T> : ScriptableObject
     {
         [SerializeField] protected List<T> _value;
 
         Action _onValueChanged;
 
-        /// <summary>The list itself, not a copy.</summary>
+        /// <summary>
+        /// The list itself, not a copy.
+        /// </summary>
         public List<T> GetValue => _value;
 
         public void Set(List<T> value)
@@ -27,7 +31,9 @@ namespace Values
         public bool Contains(T item) => _value.Contains(item);
     }
 
-    /// <summary>A serialized value that reads as the value itself.</summary>
+    /// <summary>
+    /// A serialized value that reads as the value itself.
+    /// </summary>
     [Serializable]
     public class ValueRef<T>
     {

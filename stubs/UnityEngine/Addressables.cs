@@ -10,13 +10,17 @@ namespace UnityEngine.AddressableAssets
     {
         public static readonly Dictionary<string, Object> Catalog = new Dictionary<string, Object>();
 
-        /// <summary>Succeeded with the asset, or Failed with a null result for an unknown key.</summary>
+        /// <summary>
+        /// Succeeded with the asset, or Failed with a null result for an unknown key.
+        /// </summary>
         public static AsyncOperationHandle<T> LoadAssetAsync<T>(object key) where T : Object =>
             key is string id && Catalog.TryGetValue(id, out var asset) && asset is T result
                 ? new AsyncOperationHandle<T>(AsyncOperationStatus.Succeeded, result)
                 : new AsyncOperationHandle<T>(AsyncOperationStatus.Failed, null);
 
-        /// <summary>The handle is no longer valid: no status, no result.</summary>
+        /// <summary>
+        /// The handle is no longer valid: no status, no result.
+        /// </summary>
         public static void Release<T>(AsyncOperationHandle<T> handle) => handle.Release();
     }
 }
@@ -25,7 +29,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 {
     public enum AsyncOperationStatus { None, Succeeded, Failed }
 
-    /// <summary>Can be yielded by a coroutine; it is already complete.</summary>
+    /// <summary>
+    /// Can be yielded by a coroutine; it is already complete.
+    /// </summary>
     public struct AsyncOperationHandle<T> : IEnumerator
     {
         sealed class Operation

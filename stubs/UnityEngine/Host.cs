@@ -9,7 +9,10 @@ namespace UnityEngine
     {
         public static int frameCount { get; private set; }
 
-        /// <summary>Makes a serializable object as the engine's loader does: its serialized lists and nested objects are never null.</summary>
+        /// <summary>
+        /// Makes a serializable object as the engine's loader does: its serialized lists and
+        /// nested objects are never null.
+        /// </summary>
         public static object New(Type type) => Serializer.New(type);
 
         /// <summary>
@@ -40,8 +43,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Applies a change of active flag or parent, then wakes, enables or disables the behaviours
-        /// whose active-in-hierarchy it changed.
+        /// Applies a change of active flag or parent, then wakes, enables or disables the
+        /// behaviours whose active-in-hierarchy it changed.
         /// </summary>
         internal static void ChangeActive(GameObject root, Action change)
         {
@@ -69,7 +72,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Calls a message by name, private or not, declared on the type or a base type.</summary>
+        /// <summary>
+        /// Calls a message by name, private or not, declared on the type or a base type.
+        /// </summary>
         internal static void Send(object target, string message)
         {
             MethodInfo method = null;

@@ -13,7 +13,9 @@ namespace UnityEngine
 
         public string name { get; set; }
 
-        /// <summary>A destroyed object reads as null, as in the engine.</summary>
+        /// <summary>
+        /// A destroyed object reads as null, as in the engine.
+        /// </summary>
         public static implicit operator bool(Object o) => o is not null && !o.destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -28,7 +30,9 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        /// <summary>Clones the original's game object with its children and components.</summary>
+        /// <summary>
+        /// Clones the original's game object with its children and components.
+        /// </summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             var source = original as GameObject ?? ((Component)(Object)original).gameObject;
@@ -45,7 +49,9 @@ namespace UnityEngine
             return (T)map[original];
         }
 
-        /// <summary>Runs OnDisable and OnDestroy at once and makes the object read as null.</summary>
+        /// <summary>
+        /// Runs OnDisable and OnDestroy at once and makes the object read as null.
+        /// </summary>
         public static void Destroy(Object obj)
         {
             if (!obj)
@@ -164,7 +170,9 @@ namespace UnityEngine
         internal bool enabled;
         internal bool started;
 
-        /// <summary>Runs the routine at once up to its first yield.</summary>
+        /// <summary>
+        /// Runs the routine at once up to its first yield.
+        /// </summary>
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var coroutine = new Coroutine(routine);
@@ -215,7 +223,9 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject => (T)Serializer.New(typeof(T));
     }
 
-    /// <summary>A running routine: a stack of nested enumerators, stepped once a frame.</summary>
+    /// <summary>
+    /// A running routine: a stack of nested enumerators, stepped once a frame.
+    /// </summary>
     public sealed class Coroutine
     {
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();

@@ -10,7 +10,9 @@ namespace UnityEngine
 {
     static class Serializer
     {
-        /// <summary>Public or [SerializeField] instance fields, not [NonSerialized] nor readonly.</summary>
+        /// <summary>
+        /// Public or [SerializeField] instance fields, not [NonSerialized] nor readonly.
+        /// </summary>
         static IEnumerable<FieldInfo> Fields(Type type)
         {
             for (var t = type; t != null; t = t.BaseType)
@@ -27,13 +29,16 @@ namespace UnityEngine
 
         static bool IsList(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
 
-        /// <summary>A [Serializable] class of the project's that is not an engine object.</summary>
+        /// <summary>
+        /// A [Serializable] class of the project's that is not an engine object.
+        /// </summary>
         static bool IsPlain(Type type) => type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type)
             && type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false);
 
         /// <summary>
-        /// Runs the parameterless constructor, or makes the object without one, as the engine does;
-        /// then its serialized lists and plain serializable objects are never null, nested ones too.
+        /// Runs the parameterless constructor, or makes the object without one, as the engine
+        /// does; then its serialized lists and plain serializable objects are never null, nested
+        /// ones too.
         /// </summary>
         internal static object New(Type type)
         {
@@ -50,7 +55,9 @@ namespace UnityEngine
             return target;
         }
 
-        /// <summary>Builds the clone's objects and components, asleep, and maps each original to its clone.</summary>
+        /// <summary>
+        /// Builds the clone's objects and components, asleep, and maps each original to its clone.
+        /// </summary>
         internal static GameObject CloneTree(GameObject source, Dictionary<object, object> map)
         {
             var clone = new GameObject(source.name) { awaiting = true };
@@ -85,7 +92,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>References into the cloned hierarchy point to the clones; lists and plain objects are copied.</summary>
+        /// <summary>
+        /// References into the cloned hierarchy point to the clones; lists and plain objects
+        /// are copied.
+        /// </summary>
         static object Copy(object value, Dictionary<object, object> map)
         {
             switch (value)

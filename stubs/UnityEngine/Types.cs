@@ -48,14 +48,20 @@ namespace UnityEngine
     {
         static System.Random _random = new System.Random();
 
-        /// <summary>Seeds the generator, so that a run repeats.</summary>
+        /// <summary>
+        /// Seeds the generator, so that a run repeats.
+        /// </summary>
         public static void InitState(int seed) => _random = new System.Random(seed);
 
-        /// <summary>The upper bound is excluded.</summary>
+        /// <summary>
+        /// The upper bound is excluded.
+        /// </summary>
         public static int Range(int minInclusive, int maxExclusive) =>
             maxExclusive > minInclusive ? _random.Next(minInclusive, maxExclusive) : minInclusive;
 
-        /// <summary>Both bounds are included.</summary>
+        /// <summary>
+        /// Both bounds are included.
+        /// </summary>
         public static float Range(float minInclusive, float maxInclusive) =>
             minInclusive + (maxInclusive - minInclusive) * _random.Next(0, (1 << 24) + 1) / (1 << 24);
     }
@@ -77,7 +83,9 @@ namespace UnityEngine
         public AudioClip(string name) => this.name = name;
     }
 
-    /// <summary>There is no sound device: it keeps what it was asked to play.</summary>
+    /// <summary>
+    /// There is no sound device: it keeps what it was asked to play.
+    /// </summary>
     public class AudioSource : Component
     {
         public List<AudioClip> played { get; } = new List<AudioClip>();

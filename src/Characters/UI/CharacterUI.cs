@@ -13,7 +13,9 @@ namespace Rentetor.MetalSlug.Characters.UI
 
     public abstract class CharacterSheetUiElement : SelectableUiElement<CharacterSheet> { }
 
-    /// <summary>Shows a starting kit: its name and abilities.</summary>
+    /// <summary>
+    /// Shows a starting kit: its name and abilities.
+    /// </summary>
     public class StartingKitUI : MonoBehaviour
     {
         [SerializeField] RentetorText _text;
@@ -31,7 +33,9 @@ namespace Rentetor.MetalSlug.Characters.UI
         public Ability requirement;
     }
 
-    /// <summary>Shows an ability, its type and chain type; blank without one.</summary>
+    /// <summary>
+    /// Shows an ability, its type and chain type; blank without one.
+    /// </summary>
     public class AbilityUI : MonoBehaviour
     {
         [SerializeField] RentetorText _text;
@@ -40,7 +44,9 @@ namespace Rentetor.MetalSlug.Characters.UI
             _text.SetText(context == null ? string.Empty : $"{context.ability.name} ({context.type}, {context.chainType})");
     }
 
-    /// <summary>Shows the characters of a list; the chosen one goes into the reference.</summary>
+    /// <summary>
+    /// Shows the characters of a list; the chosen one goes into the reference.
+    /// </summary>
     public class CharacterSelector : Selector<CharacterSheet, CharacterSelectorItem>
     {
         [SerializeField] CharacterList _characters;

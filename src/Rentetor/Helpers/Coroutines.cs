@@ -4,7 +4,9 @@ using UnityEngine;
 
 namespace Rentetor.Helpers.Coroutines
 {
-    /// <summary>Runs routines on a hidden runner, so that they outlive the object that started them.</summary>
+    /// <summary>
+    /// Runs routines on a hidden runner, so that they outlive the object that started them.
+    /// </summary>
     public static class CoroutineHelper
     {
         static Runner _runner;
@@ -20,7 +22,9 @@ namespace Rentetor.Helpers.Coroutines
             return wait;
         }
 
-        /// <summary>A null routine adds nothing to wait for.</summary>
+        /// <summary>
+        /// A null routine adds nothing to wait for.
+        /// </summary>
         public static void StartAndAddRoutine(IEnumerator routine, List<WaitForRentetorCoroutine> routines)
         {
             if (routine != null)
@@ -42,7 +46,9 @@ namespace Rentetor.Helpers.Coroutines
         }
     }
 
-    /// <summary>Can be yielded: it waits until its routine ends or is stopped.</summary>
+    /// <summary>
+    /// Can be yielded: it waits until its routine ends or is stopped.
+    /// </summary>
     public sealed class WaitForRentetorCoroutine : IEnumerator
     {
         Coroutine _coroutine;

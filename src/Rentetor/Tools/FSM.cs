@@ -5,7 +5,9 @@ using UnityEngine.EventSystems;
 
 namespace Rentetor.Tools.FSM
 {
-    /// <summary>The next state (none: the screen is left), with an optional condition and view.</summary>
+    /// <summary>
+    /// The next state (none: the screen is left), with an optional condition and view.
+    /// </summary>
     [Serializable]
     public class Transition
     {
@@ -18,7 +20,9 @@ namespace Rentetor.Tools.FSM
         internal TransitionView View => _view;
     }
 
-    /// <summary>Knows the current state and runs one transition at a time.</summary>
+    /// <summary>
+    /// Knows the current state and runs one transition at a time.
+    /// </summary>
     public class StateMachine : MonoBehaviour
     {
         [SerializeField] Transition _start;
@@ -35,7 +39,10 @@ namespace Rentetor.Tools.FSM
 
         public void Listen(object owner, Action callback, bool toggle) => Listeners.Toggle(ref _onStateChanged, callback, toggle);
 
-        /// <summary>Runs only when asked from the current state, with no transition running and its condition met.</summary>
+        /// <summary>
+        /// Runs only when asked from the current state, with no transition running and its
+        /// condition met.
+        /// </summary>
         internal bool TryRun(StateController from, Transition transition)
         {
             if (_running || from != _current || (transition.Condition && !transition.Condition.IsValid()))
@@ -80,7 +87,9 @@ namespace Rentetor.Tools.FSM
 
         protected virtual void Prepare() { }
 
-        /// <summary>Called with true when the state is entered, with false when it is left.</summary>
+        /// <summary>
+        /// Called with true when the state is entered, with false when it is left.
+        /// </summary>
         protected virtual void AdditionalRegister(bool toggle) { }
 
         protected abstract void Activate();
@@ -89,7 +98,9 @@ namespace Rentetor.Tools.FSM
 
         protected abstract void CleanUp();
 
-        /// <summary>Asks for the default transition; true when it runs.</summary>
+        /// <summary>
+        /// Asks for the default transition; true when it runs.
+        /// </summary>
         public bool TryRequestNextState() => _machine.TryRun(this, _transition);
 
         internal void Enter()
@@ -107,7 +118,9 @@ namespace Rentetor.Tools.FSM
         }
     }
 
-    /// <summary>Asks for its transition from its state.</summary>
+    /// <summary>
+    /// Asks for its transition from its state.
+    /// </summary>
     public class StateActivator : MonoBehaviour
     {
         [SerializeField] protected StateController _state;
@@ -116,7 +129,9 @@ namespace Rentetor.Tools.FSM
         public bool RequestNextState() => _state.Machine.TryRun(_state, _transition);
     }
 
-    /// <summary>A button that asks for its transition when pressed, only while it can be activated.</summary>
+    /// <summary>
+    /// A button that asks for its transition when pressed, only while it can be activated.
+    /// </summary>
     public class LButtonStateActivator : StateActivator, IPointerClickHandler
     {
         bool _canActivate;
@@ -148,7 +163,9 @@ namespace Rentetor.Tools.FSM
         }
     }
 
-    /// <summary>What a transition plays between two states.</summary>
+    /// <summary>
+    /// What a transition plays between two states.
+    /// </summary>
     public abstract class TransitionView : MonoBehaviour
     {
         protected abstract IEnumerator GetRun();
@@ -163,7 +180,10 @@ namespace Rentetor.Tools.FSM
         public abstract bool IsValid();
     }
 
-    /// <summary>The screen effect after a recruit is submitted; nothing is rendered, so it only lasts its time.</summary>
+    /// <summary>
+    /// The screen effect after a recruit is submitted; nothing is rendered, so it only
+    /// lasts its time.
+    /// </summary>
     public class FlowPostProcess : MonoBehaviour
     {
         [SerializeField] float _duration = 0.25f;

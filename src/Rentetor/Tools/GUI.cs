@@ -19,7 +19,9 @@ namespace Rentetor.Tools.GUI
         void RegisterUpdateCallback(T callback, bool toggle);
     }
 
-    /// <summary>One part of a view: draws the instance it is given, and again on each of its updates.</summary>
+    /// <summary>
+    /// One part of a view: draws the instance it is given, and again on each of its updates.
+    /// </summary>
     public abstract class SelectableUiElement<T> : MonoBehaviour
     {
         T _instance;
@@ -49,7 +51,10 @@ namespace Rentetor.Tools.GUI
         protected virtual void AdditionnalRegister(bool register) { }
     }
 
-    /// <summary>A view made of elements; with a reference set, it shows what the reference holds and follows it.</summary>
+    /// <summary>
+    /// A view made of elements; with a reference set, it shows what the reference holds and
+    /// follows it.
+    /// </summary>
     public abstract class SelectableUI<T, TRef, TElement> : MonoBehaviour
         where TRef : Reference<T>
         where TElement : SelectableUiElement<T>
@@ -88,7 +93,9 @@ namespace Rentetor.Tools.GUI
         }
     }
 
-    /// <summary>Shows one pooled item per entry of its data source; a chosen item goes into its reference.</summary>
+    /// <summary>
+    /// Shows one pooled item per entry of its data source; a chosen item goes into its reference.
+    /// </summary>
     public abstract class Selector<T, TItem> : MonoBehaviour where TItem : SelectorItem<T>
     {
         readonly List<TItem> _items = new List<TItem>();
@@ -103,7 +110,9 @@ namespace Rentetor.Tools.GUI
 
         protected abstract Pooler<TItem> Pooler { get; }
 
-        /// <summary>While shown, it follows the data source.</summary>
+        /// <summary>
+        /// While shown, it follows the data source.
+        /// </summary>
         public void Show(bool show)
         {
             DataSource.Listen(this, OnDataChanged, show);
@@ -160,7 +169,9 @@ namespace Rentetor.Tools.GUI
 
 namespace Rentetor.Tools.GUI.Popups
 {
-    /// <summary>Opens and closes a popup and tells its listeners: true on open, false on close.</summary>
+    /// <summary>
+    /// Opens and closes a popup and tells its listeners: true on open, false on close.
+    /// </summary>
     public class PopupTrigger : MonoBehaviour
     {
         Action<bool> _listeners;

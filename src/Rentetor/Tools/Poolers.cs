@@ -11,7 +11,9 @@ namespace Rentetor.Tools
 
         public abstract void Free(T item);
 
-        /// <summary>Frees the last items or gets new ones until the list holds count of them.</summary>
+        /// <summary>
+        /// Frees the last items or gets new ones until the list holds count of them.
+        /// </summary>
         internal void Resize(List<T> items, int count)
         {
             for (; items.Count > count; items.RemoveAt(items.Count - 1))
@@ -25,7 +27,10 @@ namespace Rentetor.Tools
         }
     }
 
-    /// <summary>Makes instances of a template under a parent, reuses the freed ones, and starts with count of them.</summary>
+    /// <summary>
+    /// Makes instances of a template under a parent, reuses the freed ones, and starts with count
+    /// of them.
+    /// </summary>
     [Serializable]
     public class BehaviourPooler<T> : Pooler<T> where T : Component
     {
@@ -72,7 +77,9 @@ namespace Rentetor.Tools
             FreeItems.Push(item);
         }
 
-        /// <summary>Grows or shrinks the views to count, with a separator between two views.</summary>
+        /// <summary>
+        /// Grows or shrinks the views to count, with a separator between two views.
+        /// </summary>
         public void FreeOrGetCount(List<T> items, int count, TransformPooler separators, List<PoolableTransform> separatorItems)
         {
             Resize(items, count);

@@ -4,7 +4,9 @@ using UnityEngine;
 
 namespace Rentetor.Tools.References
 {
-    /// <summary>An asset that holds one object and tells its listeners when the object changes.</summary>
+    /// <summary>
+    /// An asset that holds one object and tells its listeners when the object changes.
+    /// </summary>
     public abstract class Reference<T> : ScriptableObject
     {
         T _object;
@@ -13,7 +15,9 @@ namespace Rentetor.Tools.References
 
         public T Object => _object;
 
-        /// <summary>Setting the object it already holds calls nobody.</summary>
+        /// <summary>
+        /// Setting the object it already holds calls nobody.
+        /// </summary>
         public virtual void SetObject(T obj)
         {
             if (EqualityComparer<T>.Default.Equals(_object, obj))
@@ -32,7 +36,9 @@ namespace Rentetor.Tools.References
 
 namespace Rentetor.Tools.Tables
 {
-    /// <summary>A map filled while the game runs; its listeners hear of every change.</summary>
+    /// <summary>
+    /// A map filled while the game runs; its listeners hear of every change.
+    /// </summary>
     public abstract class RuntimeTable<TKey, TValue> : ScriptableObject
     {
         readonly Dictionary<TKey, TValue> _values = new Dictionary<TKey, TValue>();
@@ -41,7 +47,9 @@ namespace Rentetor.Tools.Tables
 
         public bool TryGetValue(TKey key, out TValue value) => _values.TryGetValue(key, out value);
 
-        /// <summary>Maps the key, or removes it while it still maps to that value.</summary>
+        /// <summary>
+        /// Maps the key, or removes it while it still maps to that value.
+        /// </summary>
         public void Register(TKey key, TValue value, bool toggle)
         {
             if (toggle)

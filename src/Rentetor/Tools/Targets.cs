@@ -2,13 +2,17 @@ using UnityEngine;
 
 namespace Rentetor.Tools.ValueTarget
 {
-    /// <summary>A component that applies a value to the screen.</summary>
+    /// <summary>
+    /// A component that applies a value to the screen.
+    /// </summary>
     public abstract class ValueTarget<T> : MonoBehaviour
     {
         public abstract void SetValue(T value);
     }
 
-    /// <summary>Shows or hides its target object.</summary>
+    /// <summary>
+    /// Shows or hides its target object.
+    /// </summary>
     public class BoolTarget : ValueTarget<bool>
     {
         [SerializeField] GameObject _target;
@@ -16,7 +20,9 @@ namespace Rentetor.Tools.ValueTarget
         public override void SetValue(bool value) => _target.SetActive(value);
     }
 
-    /// <summary>Tints its renderer.</summary>
+    /// <summary>
+    /// Tints its renderer.
+    /// </summary>
     public class ColorTarget : ValueTarget<Color>
     {
         [SerializeField] SpriteRenderer _renderer;

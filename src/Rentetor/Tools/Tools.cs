@@ -11,14 +11,18 @@ namespace Rentetor.Tools
     /// </summary>
     public static class Tick
     {
-        /// <summary>The length of one tick, in seconds.</summary>
+        /// <summary>
+        /// The length of one tick, in seconds.
+        /// </summary>
         public const float Period = 1f / 12f;
 
         static readonly List<Action> Callbacks = new List<Action>();
 
         static Runner _runner;
 
-        /// <summary>Registering the same callback twice keeps one registration.</summary>
+        /// <summary>
+        /// Registering the same callback twice keeps one registration.
+        /// </summary>
         public static void Register(Action callback, bool toggle)
         {
             Callbacks.Remove(callback);
@@ -54,7 +58,9 @@ namespace Rentetor.Tools
         }
     }
 
-    /// <summary>A pooled list, taken back cleared on Dispose.</summary>
+    /// <summary>
+    /// A pooled list, taken back cleared on Dispose.
+    /// </summary>
     public sealed class PoolableList<T> : IDisposable
     {
         static readonly Stack<PoolableList<T>> Free = new Stack<PoolableList<T>>();
@@ -68,7 +74,9 @@ namespace Rentetor.Tools
             return pooled;
         }
 
-        /// <summary>The list holds a copy of the source.</summary>
+        /// <summary>
+        /// The list holds a copy of the source.
+        /// </summary>
         public static PoolableList<T> Pool(IEnumerable<T> source)
         {
             var pooled = Pool(out List<T> list);
@@ -92,7 +100,9 @@ namespace Rentetor.Tools
             return item;
         }
 
-        /// <summary>A result in [0, modulo), also for a negative value.</summary>
+        /// <summary>
+        /// A result in [0, modulo), also for a negative value.
+        /// </summary>
         public static int PositiveModulo(this int value, int modulo) => (value % modulo + modulo) % modulo;
 
         public static Color SetAlpha(this Color color, float alpha)
@@ -109,7 +119,9 @@ namespace Rentetor.Tools
             }
         }
 
-        /// <summary>Marks an object changed for the editor to save; outside the editor there is nothing to do.</summary>
+        /// <summary>
+        /// Marks an object changed for the editor to save; outside the editor it does nothing.
+        /// </summary>
         public static void RentetorSetDirty(this UnityEngine.Object obj) { }
 
         public static void SafeSetObject<T>(this Reference<T> reference, T obj)
@@ -121,7 +133,9 @@ namespace Rentetor.Tools
         }
     }
 
-    /// <summary>A text on screen.</summary>
+    /// <summary>
+    /// A text on screen.
+    /// </summary>
     public class RentetorText : MonoBehaviour
     {
         [SerializeField] string _text;
