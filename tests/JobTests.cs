@@ -42,6 +42,8 @@ namespace Tests
 
         static string Sprite(Component owner) => TeamScreen.Anim(owner.GetComponent<SpriteRenderer>());
 
+        static string Clip(string sprite) => sprite.Substring(0, sprite.LastIndexOf('/'));
+
         static IEnumerable<string> Frames(string anim, int count) => Enumerable.Range(0, count).Select(i => $"{anim}/{i}");
 
         [Fact]
@@ -166,8 +168,7 @@ namespace Tests
             for (int tick = 0; tick < 120; tick++)
             {
                 Run("wait 1");
-                string anim = Sprite(_screen.Recruits["Dee"]);
-                anim = anim.Substring(0, anim.LastIndexOf('/'));
+                string anim = Clip(Sprite(_screen.Recruits["Dee"]));
                 if (anims.LastOrDefault() != anim)
                 {
                     anims.Add(anim);
@@ -221,7 +222,6 @@ namespace Tests
             Assert.Equal("prop Plant: propsHQ/- plant/default", plant[1]);
             Assert.Equal(new[] { "code", "idle", "boot", "code", "idle", "boot" }, monitor.Take(6).Select(e => e.Split('_')[1]));
             // Each new animation starts on its first frame, after a rest too.
-            string Clip(string sprite) => sprite.Substring(0, sprite.LastIndexOf('/'));
             Assert.All(shown.Skip(1).Where((s, i) => Clip(s.Monitor) != Clip(shown[i].Monitor)), s => Assert.EndsWith("/0", s.Monitor));
             // With a max of one extra loop, a random animation plays once or twice.
             var passes = string.Join(" ", shown.Select(s => s.Plant)).Split("plant/default").SkipLast(1)
