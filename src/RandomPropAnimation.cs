@@ -132,9 +132,9 @@ namespace Rentetor.MetalSlug.TeamSelection
 
         void CheckDelay()
         {
-            // Does nothing while an animation, including the default one, is playing; the delay
-            // only counts down once it is cleared.
-            if (Current != null)
+            // Does nothing while a random animation is playing; the delay counts down while the
+            // default one loops.
+            if (Current != null && _currentPropAnim != _config.defaultAnim)
             {
                 return;
             }
@@ -173,7 +173,11 @@ namespace Rentetor.MetalSlug.TeamSelection
             
             if (_currentFrameId >= Current.Sprites.Count)
             {
-                if (_consecutiveLoops <= 0)
+                if (_currentPropAnim == _config.defaultAnim)
+                {
+                    _currentFrameId = 0;
+                }
+                else if (_consecutiveLoops <= 0)
                 {
                     _currentPropAnim = null;
                     Current = null;

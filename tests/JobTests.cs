@@ -199,15 +199,22 @@ namespace Tests
         public void PropsAnimateAndOneRandomChildIsShown()
         {
             Assert.Single(Enumerable.Range(0, 3), i => _screen.Posters.transform.GetChild(i).gameObject.activeSelf);
+            // A random prop with sprite mode off loops its default animation while the delay runs.
+            var terminal = Child("Terminal", _screen.Root.transform, active: false);
+            var looping = Add<RandomPropAnimation>(terminal, ("_animsTable", Get<HQAnimsTable>(_screen.Plant, "_animsTable")),
+                ("_configId", "monitor"), ("_renderer", terminal.AddComponent<SpriteRenderer>()));
+            terminal.SetActive(true);
             Run();
             var plant = new List<string>();
             var monitor = new List<string>();
             var shown = new List<(string Monitor, string Plant)>();
+            var terminalShown = new List<string>();
             int signals = 0;
             for (int tick = 0; tick < 80; tick++)
             {
                 var events = Run("wait 1");
                 shown.Add((Sprite(_screen.Monitor), Sprite(_screen.Plant)));
+                terminalShown.Add(Clip(Sprite(looping)));
                 plant.AddRange(events.Where(e => e.StartsWith("prop Plant")).Select(e => e + " " + Sprite(_screen.Plant)));
                 monitor.AddRange(events.Where(e => e.StartsWith("prop Monitor")));
                 if (Sprite(_screen.Monitor) == "propsHQ/monitor_code/2")
@@ -227,6 +234,8 @@ namespace Tests
             var passes = string.Join(" ", shown.Select(s => s.Plant)).Split("plant/default").SkipLast(1)
                 .Where(s => s.Trim() != "").Select(s => s.Split("/0").Length - 1);
             Assert.Equal(new[] { 1, 2 }, passes.Distinct().OrderBy(p => p));
+            Assert.Contains("propsHQ/monitor_idle", terminalShown);
+            Assert.Contains(terminalShown, clip => clip != "propsHQ/monitor_idle");
         }
 
         [Fact]
