@@ -56,9 +56,8 @@ namespace Rentetor.MetalSlug.TeamSelection
                 {
                     return;
                 }
-                OrientedMsAnimation result;
-                SyncHQAnimHandle syncAnim;
-                if ((result = anim.GetAnim(this, out syncAnim)) == null)
+                OrientedMsAnimation result = anim.GetAnim(this, out SyncHQAnimHandle syncAnim);
+                if (result == null)
                 {
                     // No override for this player: a handle marked to interrupt stops the prop,
                     // otherwise the prop keeps whatever it was playing.
@@ -79,8 +78,7 @@ namespace Rentetor.MetalSlug.TeamSelection
                 }
                 // Clears a running loop first so a one-shot can play over it, when the override
                 // asks for that.
-                bool cancelLoop = syncAnim != null && syncAnim.CancelLoop;
-                if (cancelLoop)
+                if (syncAnim != null && syncAnim.CancelLoop)
                 {
                     this._animPlayer.CancelLoop();
                 }
@@ -431,27 +429,21 @@ namespace Rentetor.MetalSlug.TeamSelection
 
         void LoadAnimations()
         {
-            var aop = _idle.LoadTable();
-            aop.WaitForCompletion();
+            _idle.LoadTable().WaitForCompletion();
             foreach (HQCharacterAnimHandle anim in _idles)
             {
-                aop = anim.LoadTable();
-                aop.WaitForCompletion();
+                anim.LoadTable().WaitForCompletion();
             }
             
-            aop = _onSelectedTransition.LoadTable();
-            aop.WaitForCompletion();
+            _onSelectedTransition.LoadTable().WaitForCompletion();
             
-            aop = _selectedIdle.LoadTable();
-            aop.WaitForCompletion();
+            _selectedIdle.LoadTable().WaitForCompletion();
             foreach (HQCharacterAnimHandle anim in _selectedIdles)
             {
-                aop = anim.LoadTable();
-                aop.WaitForCompletion();
+                anim.LoadTable().WaitForCompletion();
             }
             
-            aop = _tpOut.LoadTable();
-            aop.WaitForCompletion();
+            _tpOut.LoadTable().WaitForCompletion();
         }
 
         void UnloadAnimations()
@@ -561,7 +553,7 @@ namespace Rentetor.MetalSlug.TeamSelection
             _currentTickId = -_currentDuration;
             _nextTickId = GetRandomDelay(_randomDelayInTicksRange);
 
-            onPlayAnim?.Invoke(gameObject, anim?.TableId, anim?.Id);
+            onPlayAnim?.Invoke(gameObject, anim.TableId, anim.Id);
         }
 
         void OnTeamUpdated()
@@ -591,7 +583,7 @@ namespace Rentetor.MetalSlug.TeamSelection
             }
             else
             {
-                PlayAnim(_idle, true, out OrientedMsAnimation result);
+                PlayAnim(_idle, true, out _);
             }
         }
 

@@ -57,8 +57,8 @@ namespace Rentetor.MetalSlug.TeamSelection
         [System.NonSerialized] private CharacterSheet _sheet = default;
         public CharacterSheet Sheet
         {
-            // Wrapped in Safe, presumably so a destroyed sheet is handled like a missing one.
-            get => GameObjectExtension.Safe(_sheet);
+            // A destroyed sheet reads as null, like a missing one.
+            get => _sheet.Safe();
             set
             {
                 _sheet = value;
