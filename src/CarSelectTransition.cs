@@ -94,20 +94,20 @@ namespace Rentetor.MetalSlug.TeamSelection
 
         private IEnumerator TPInAllCharacters(CharacterConfig driver, List<CharacterConfig> passengers)
         {
-            using (PoolableList<WaitForRentetorCoroutine>.Pool(out var c))
+            using (PoolableList<WaitForRentetorCoroutine>.Pool(out var routines))
             {
-                CoroutineHelper.StartAndAddRoutine(TPInAnimation(driver, _driver, _driver.TpPrefix), c);
+                CoroutineHelper.StartAndAddRoutine(TPInAnimation(driver, _driver, _driver.TpPrefix), routines);
                 for (int i = 0; i < passengers.Count; i++)
                 {
                     // Passenger i uses slot i of _passengers, so the sorted order decides which
                     // seat each character plays in.
                     var anim = _passengers.SafeGet(i);
-                    CoroutineHelper.StartAndAddRoutine(TPInAnimation(passengers[i], anim, anim.TpPrefix), c);
+                    CoroutineHelper.StartAndAddRoutine(TPInAnimation(passengers[i], anim, anim.TpPrefix), routines);
                 }
                 // CarAnimation starts its car clips and returns null at once, so the wait covers
                 // only the character clips.
-                CoroutineHelper.StartAndAddRoutine(CarAnimation("tp"), c);
-                yield return c.WaitForRoutines();
+                CoroutineHelper.StartAndAddRoutine(CarAnimation("tp"), routines);
+                yield return routines.WaitForRoutines();
             }
         }
         
@@ -129,29 +129,29 @@ namespace Rentetor.MetalSlug.TeamSelection
 
         private IEnumerator StartCarAllCharacters(CharacterConfig driver, List<CharacterConfig> passengers)
         {
-            using (PoolableList<WaitForRentetorCoroutine>.Pool(out var c))
+            using (PoolableList<WaitForRentetorCoroutine>.Pool(out var routines))
             {
-                CoroutineHelper.StartAndAddRoutine(StartCar(driver, _driver), c);
+                CoroutineHelper.StartAndAddRoutine(StartCar(driver, _driver), routines);
                 for (int i = 0; i < passengers.Count; i++) 
                 {
-                    CoroutineHelper.StartAndAddRoutine(StartCar(passengers[i], _passengers.SafeGet(i)), c);
+                    CoroutineHelper.StartAndAddRoutine(StartCar(passengers[i], _passengers.SafeGet(i)), routines);
                 }
                 // Car parts start together with the characters and are awaited with them.
-                foreach (var anim in _syncAnims) CoroutineHelper.StartAndAddRoutine(StartCar(anim), c);
-                yield return c.WaitForRoutines();
+                foreach (var anim in _syncAnims) CoroutineHelper.StartAndAddRoutine(StartCar(anim), routines);
+                yield return routines.WaitForRoutines();
             }
         }
 
-        private bool TryGetHQCharacter(CharacterConfig character, out HQCharacter hQCharacter)
+        private bool TryGetHQCharacter(CharacterConfig character, out HQCharacter hqCharacter)
         {
-            return _characters.TryGetValue(character.Sheet, out hQCharacter);
+            return _characters.TryGetValue(character.Sheet, out hqCharacter);
         }
 
         private IEnumerator TPOutCharacter(CharacterConfig character)
         {
-            if (TryGetHQCharacter(character, out var hQCharacter))
+            if (TryGetHQCharacter(character, out var hqCharacter))
             {
-                yield return hQCharacter.TpOut();
+                yield return hqCharacter.TpOut();
             }
         }
 

@@ -27,9 +27,9 @@ namespace Rentetor.MetalSlug.TeamSelection
             Register(false);
         }
 
-        private void Register(bool toogle)
+        private void Register(bool toggle)
         {
-            _trigger.Listen(OnPopupTriggerCallback, toogle);
+            _trigger.Listen(OnPopupTriggerCallback, toggle);
         }
 
         private void OnPopupTrigger(bool isOpen)

@@ -18,8 +18,8 @@ namespace Rentetor.MetalSlug.TeamSelection {
         /// <summary>
         /// Also follows the starting kit choices, so changing a kit redraws this view.
         /// </summary>
-        protected override void AdditionnalRegister(bool register) {
-            base.AdditionnalRegister(register);
+        protected override void AdditionalRegister(bool register) {
+            base.AdditionalRegister(register);
             _selectedStartingKit.Listen(this, OnChangeCallback, register);
         }
 

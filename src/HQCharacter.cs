@@ -176,12 +176,12 @@ namespace Rentetor.MetalSlug.TeamSelection
             /// </summary>
             public OrientedMsAnimation GetAnim(SyncAnimPlayer syncAnim, out SyncHQAnimHandle anim)
             {
-                foreach (SyncHQAnimHandle defaultSync in _syncOverride)
+                foreach (SyncHQAnimHandle syncOverride in _syncOverride)
                 {
-                    if (string.Compare(defaultSync.PlayerId, syncAnim.PlayerId) == 0)
+                    if (string.Compare(syncOverride.PlayerId, syncAnim.PlayerId) == 0)
                     {
-                        anim = defaultSync;
-                        return defaultSync.GetOrientedAnim();
+                        anim = syncOverride;
+                        return syncOverride.GetOrientedAnim();
                     }
                 }
 

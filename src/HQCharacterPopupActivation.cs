@@ -23,9 +23,9 @@ namespace Rentetor.MetalSlug.TeamSelection
         void OnEnable() => Register(true);
         void OnDisable() => Register(false);
 
-        void Register(bool toogle)
+        void Register(bool toggle)
         {
-            _trigger.Listen(OnPopupTriggerCallback, toogle);
+            _trigger.Listen(OnPopupTriggerCallback, toggle);
         }
 
         void OnPopupTrigger(bool isOpen)

@@ -179,7 +179,7 @@ namespace Rentetor.MetalSlug.TeamSelection {
         /// sprite; otherwise advances the sequence.
         /// </summary>
         private void OnTickUpdate() {
-            if (!UpdateDaley() || _playOnlyDefault) {
+            if (!UpdateDelay() || _playOnlyDefault) {
                 if (_config.singleSpriteMode) {
                     SingleSpriteMode();
                     return;
@@ -261,7 +261,7 @@ namespace Rentetor.MetalSlug.TeamSelection {
         /// Counts down one tick per call and records the value before the decrement for DelayOver;
         /// true once the delay is zero.
         /// </summary>
-        private bool UpdateDaley() {
+        private bool UpdateDelay() {
             if (_delay > 0) {
                 _lastDelayValue = _delay;
                 _delay--;

@@ -59,36 +59,36 @@ namespace Rentetor.MetalSlug.TeamSelection
         private bool TryApplyModification(List<CharacterConfig> team)
         {
             // Both references are read then cleared first, so a pick is applied at most once.
-            var c = _teamCharacterReference.Object;
-            var s = _characterReference.Object;
+            var slot = _teamCharacterReference.Object;
+            var sheet = _characterReference.Object;
 
             _teamCharacterReference.SetObject(null);
             _characterReference.SetObject(null);
 
-            if (c == null && s == null) return false;
-            if (s != null && c != null)
+            if (slot == null && sheet == null) return false;
+            if (sheet != null && slot != null)
             {
                 // A team slot and a sheet together replace the sheet in that slot; it counts as a
                 // change only if the sheet differs.
-                bool change = c.Sheet != s;
-                c.Sheet = s;
+                bool change = slot.Sheet != sheet;
+                slot.Sheet = sheet;
                 return change;
             }
             // A sheet alone fills the first empty slot; when the team is full the pick is dropped.
-            if (s != null && c == null) return AppendCharacter(team, s);
+            if (sheet != null && slot == null) return AppendCharacter(team, sheet);
             // A team slot selected without a sheet changes nothing here; OnTeamSelect handles that
             // case.
             return false;
         }
 
-        private bool AppendCharacter(List<CharacterConfig> team, CharacterSheet append)
+        private bool AppendCharacter(List<CharacterConfig> team, CharacterSheet sheet)
         {
             for (int i = 0, c = team.Count; i < c; i++)
             {
-                var t = team[i];
-                if (t.Sheet == null)
+                var slot = team[i];
+                if (slot.Sheet == null)
                 {
-                    t.Sheet = append;
+                    slot.Sheet = sheet;
                     return true;
                 }
             }

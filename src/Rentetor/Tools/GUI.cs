@@ -30,9 +30,9 @@ namespace Rentetor.Tools.GUI
 
         Action OnUpdate => _onUpdate ??= ResetCurrent;
 
-        void OnEnable() => AdditionnalRegister(true);
+        void OnEnable() => AdditionalRegister(true);
 
-        void OnDisable() => AdditionnalRegister(false);
+        void OnDisable() => AdditionalRegister(false);
 
         void OnDestroy() => (_instance as IUpdateable<Action>)?.RegisterUpdateCallback(OnUpdate, false);
 
@@ -48,7 +48,7 @@ namespace Rentetor.Tools.GUI
 
         protected abstract void SetUp(T instance);
 
-        protected virtual void AdditionnalRegister(bool register) { }
+        protected virtual void AdditionalRegister(bool register) { }
     }
 
     /// <summary>
