@@ -1,4 +1,4 @@
-// The start: builds the team screen, then reads one command a line from standard input and
+// The example: builds the team screen, then reads one command a line from standard input and
 // prints what happened and what the screen shows, until the input ends.
 using System;
 using Example;

@@ -1,4 +1,4 @@
-// The start's screen: built in code the way the engine's loader builds it from a scene, with
+// The example's screen: built in code the way the engine's loader builds it from a scene, with
 // made-up recruits and blank named sprites. Commands are the player's input.
 using System;
 using System.Collections.Generic;

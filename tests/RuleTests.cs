@@ -13,7 +13,7 @@ using static Example.Loader;
 namespace Tests
 {
     /// <summary>
-    /// The rules and error paths that the screen's jobs rest on.
+    /// The rules and error paths that the screen rests on.
     /// </summary>
     public sealed class RuleTests : IDisposable
     {

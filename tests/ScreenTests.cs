@@ -14,9 +14,9 @@ using static Example.Loader;
 namespace Tests
 {
     /// <summary>
-    /// One test a job of the screen, built and driven as the start does it.
+    /// One test for each thing the screen does, built and driven as the example does it.
     /// </summary>
-    public sealed class JobTests : IDisposable
+    public sealed class ScreenTests : IDisposable
     {
         readonly TeamScreen _screen = new TeamScreen(seed: 7);
 
